@@ -153,8 +153,8 @@ namespace PRITATO.UserControl.FileOperate
         {
 
             this._Message = "";
-            // Only an empty string is refused here; a null Content passes this check.
-            if (this._Content == "")
+            // An empty or never-set (null) Content is refused before any dialog opens.
+            if (string.IsNullOrEmpty(this._Content))
             {
                 this._Message = "没有内容！";
                 return false;
@@ -217,8 +217,7 @@ namespace PRITATO.UserControl.FileOperate
             {
                 FileInfo myFile = new FileInfo(doc_str + @"\Screen.log");
                 TextReader r1 = myFile.OpenText();
-                // A fresh list is created on each call, but this method never adds to it;
-                // LogLineList stays empty after it.
+                // A fresh list is created on each call and keeps every line read.
                 nLogLineList = new ArrayList();
 
 
@@ -229,6 +228,7 @@ namespace PRITATO.UserControl.FileOperate
                 {
                     // Each line is appended with a leading "@", so three lines "a", "b", "c" give
                     // "@a@b@c" added after whatever Content already held.
+                    nLogLineList.Add(str);
                     this._Content += "@" + str.Trim();
 
                 }
@@ -268,10 +268,9 @@ namespace PRITATO.UserControl.FileOperate
                 // As in OpenDefaultScreenLog, a blank line ends the read.
                 while ((str = r1.ReadLine()) != null && str != "")
                 {
-                    // Every line is kept in LogLineList, while Content is overwritten each pass
-                    // and ends as "@" plus only the last line read.
+                    // Every line is kept in LogLineList and appended to Content with a leading "@".
                     nLogLineList.Add(str);
-                    this._Content = "@" + str.Trim();
+                    this._Content += "@" + str.Trim();
                 }
                 r1.Close();
             }
@@ -366,10 +365,10 @@ namespace PRITATO.UserControl.FileOperate
             this.ClearTemp();
             try
             {
-                // The base name is the current time with ":" replaced by "." because ":" is not
-                // allowed in file names; the body goes to base + "ZW.tmp" and the title and level
-                // to base + ".ini", and Form1 relies on this pairing.
-                string FileName = System.Environment.SystemDirectory.ToString() + "\\zlbtemp\\" + DateTime.Now.ToString().Trim().Replace(":", ".");
+                // The base name is the current time as "yyyy-MM-dd HH:mm:ss" with ":" replaced by
+                // "." so it is a legal file name in any culture; the body goes to base + "ZW.tmp"
+                // and the title and level to base + ".ini", and Form1 relies on this pairing.
+                string FileName = System.Environment.SystemDirectory.ToString() + "\\zlbtemp\\" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss").Trim().Replace(":", ".");
                 // CreateNew fails if two saves happen within the same second; the empty catch
                 // below then drops the save silently.
                 FileStream FsRead = new FileStream(FileName + "ZW.tmp", FileMode.CreateNew, FileAccess.Write);

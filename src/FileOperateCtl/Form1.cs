@@ -235,7 +235,7 @@ namespace PRITATO.UserControl.FileOperateCtl
 			for(int i = 0;i < this.listView1.SelectedItems.Count;i++)
 			{
 				string FileName = System.Environment.SystemDirectory.ToString() + @"\zlbtemp\" + this.listView1.SelectedItems[i].SubItems[1].Text.ToString();
-				File.Delete(FileName + ".INI");
+				File.Delete(FileName + ".ini");
 				File.Delete(FileName + ("ZW.tmp"));
 			}
 	
