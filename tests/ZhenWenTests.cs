@@ -17,10 +17,10 @@ namespace PRITATO.UserControl.FileOperate.Tests
         readonly List<string> saved = new List<string>();
         readonly FileOperateCtl ctl = new FileOperateCtl();
 
-        /// <summary>保存一个正文，返回它的基本名；同一秒内的第二次保存会被丢弃，所以先等过一秒</summary>
+        /// <summary>保存一个正文，返回它的基本名；同一秒内的第二次保存会失败，所以先等到下一秒刚开始</summary>
         string Save(string body, string title, string level)
         {
-            System.Threading.Thread.Sleep(1100);
+            System.Threading.Thread.Sleep(1050 - DateTime.Now.Millisecond);
             ctl.SaveZhenWen(body, title + tag, level);
             string ini = Directory.GetFiles(Dir, "*.ini").Single(f => FileOperateCtl.IniReadValue("info", "BiaoTi", f) == title + tag);
             saved.Add(ini.Substring(0, ini.Length - ".ini".Length));
@@ -70,18 +70,36 @@ namespace PRITATO.UserControl.FileOperate.Tests
             File.WriteAllText(old, "x");
             File.SetLastWriteTime(old, DateTime.Now.AddDays(-3));
 
-            string name = Save("body 1", "标题", "2");
+            // 区域设置的日期格式带斜杠，基本名也不能带
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("zh-CN");
+            string name;
+            try
+            {
+                name = Save("正文 body 1", "标题", "2");
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
             Assert.False(File.Exists(old));
-            Assert.Equal("body 1", File.ReadAllText(name + "ZW.tmp"));
+            Assert.Equal("", ctl.Message);
+            Assert.Equal("正文 body 1", File.ReadAllText(name + "ZW.tmp"));
             Assert.Equal("2", FileOperateCtl.IniReadValue("info", "MiJi", name + ".ini"));
             Assert.Equal("", FileOperateCtl.IniReadValue("info", "Nope", name + ".ini"));
             Assert.Equal("", FileOperateCtl.IniReadValue("info", "MiJi", name + ".none.ini"));
+
+            // 同一秒内的第二次保存失败时要在 Message 中报告，第一次保存的正文不变
+            ctl.SaveZhenWen("body 2", "标题2" + tag, "1");
+            Assert.StartsWith("保存出现异常：", ctl.Message);
+            Assert.Equal("正文 body 1", File.ReadAllText(name + "ZW.tmp"));
+            Assert.Equal("标题" + tag, FileOperateCtl.IniReadValue("info", "BiaoTi", name + ".ini"));
         }
 
         [Fact]
         public void GetZhenWen_ReturnsChosenBody_AndRefusesBadPicks()
         {
-            Save("body A", "A", "1");
+            Save("正文 A", "A", "1");
             Save("body B", "B", "3");
             List<string> messages = new List<string>();
             Dialogs.When(f => f is Form1, f =>
@@ -95,7 +113,7 @@ namespace PRITATO.UserControl.FileOperate.Tests
                 Row(f, "B").Selected = false;
                 Click(f, "button1");
             });
-            Assert.Equal("body A", ctl.GetZhenWen());
+            Assert.Equal("正文 A", ctl.GetZhenWen());
             Assert.Equal("1", ctl.MiJi);
             Assert.Equal(new[] { "请选择要操作的正文!", "只能选择一个正文!" }, messages);
 

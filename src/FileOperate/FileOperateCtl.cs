@@ -173,14 +173,16 @@ namespace PRITATO.UserControl.FileOperate
                 {
                     // FileMode.Create overwrites an existing file of the same name without asking
                     // beyond what the dialog itself shows.
-                    FileStream fs = new FileStream(this._FileName, FileMode.Create, FileAccess.Write);
-                    // Content is encoded as GB2312, so characters outside that code page do not
-                    // survive the round trip.
-                    byte[] Bytes = System.Text.Encoding.GetEncoding("gb2312").GetBytes(this._Content);
+                    using (FileStream fs = new FileStream(this._FileName, FileMode.Create, FileAccess.Write))
+                    {
+                        // Content is encoded as GB2312, so characters outside that code page do not
+                        // survive the round trip.
+                        byte[] Bytes = System.Text.Encoding.GetEncoding("gb2312").GetBytes(this._Content);
 
-                    fs.Write(Bytes, 0, Bytes.Length);
-                    fs.Flush();
-                    fs.Close();
+                        fs.Write(Bytes, 0, Bytes.Length);
+                        fs.Flush();
+                        fs.Close();
+                    }
                     return true;
                 }
                 catch (System.Exception Exp)
@@ -217,8 +219,9 @@ namespace PRITATO.UserControl.FileOperate
             {
                 FileInfo myFile = new FileInfo(doc_str + @"\Screen.log");
                 TextReader r1 = myFile.OpenText();
-                // A fresh list is created on each call and keeps every line read.
+                // A fresh list and Content are started on each call and keep every line read.
                 nLogLineList = new ArrayList();
+                this._Content = "";
 
 
                 string str = "";
@@ -227,7 +230,7 @@ namespace PRITATO.UserControl.FileOperate
                 while ((str = r1.ReadLine()) != null && str != "")
                 {
                     // Each line is appended with a leading "@", so three lines "a", "b", "c" give
-                    // "@a@b@c" added after whatever Content already held.
+                    // "@a@b@c".
                     nLogLineList.Add(str);
                     this._Content += "@" + str.Trim();
 
@@ -262,6 +265,7 @@ namespace PRITATO.UserControl.FileOperate
                 FileInfo myFile = new FileInfo(doc_str);
                 TextReader r1 = myFile.OpenText();
                 nLogLineList = new ArrayList();
+                this._Content = "";
 
 
                 string str = "";
@@ -292,14 +296,16 @@ namespace PRITATO.UserControl.FileOperate
             try
             {
                 //得到一个流
-                FileStream fwrite = new FileStream(doc_str + @"\Screen.log", FileMode.CreateNew, FileAccess.Write);
-                StreamWriter sw = new StreamWriter(fwrite);
-                //将界面被访问时间重复写入定制界面产生的log中
-                for (int i = 0; i < 11; i++)
-                    sw.Write(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n");
-                //关闭写入流
-                sw.Close();
-                fwrite.Close();
+                using (FileStream fwrite = new FileStream(doc_str + @"\Screen.log", FileMode.CreateNew, FileAccess.Write))
+                using (StreamWriter sw = new StreamWriter(fwrite))
+                {
+                    //将界面被访问时间重复写入定制界面产生的log中
+                    for (int i = 0; i < 11; i++)
+                        sw.Write(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n");
+                    //关闭写入流
+                    sw.Close();
+                    fwrite.Close();
+                }
                 return true;
             }
             catch (System.Exception exp)
@@ -356,6 +362,7 @@ namespace PRITATO.UserControl.FileOperate
         public void SaveZhenWen(string Context,string BiaoTi, string MiJi)
         {
 
+            this._Message = "";
             // Temporary bodies live in the zlbtemp folder under the system directory; it is
             // created on first use.
             DirectoryInfo Di = new DirectoryInfo(Environment.SystemDirectory.ToString() + "\\zlbtemp");
@@ -369,22 +376,23 @@ namespace PRITATO.UserControl.FileOperate
                 // "." so it is a legal file name in any culture; the body goes to base + "ZW.tmp"
                 // and the title and level to base + ".ini", and Form1 relies on this pairing.
                 string FileName = System.Environment.SystemDirectory.ToString() + "\\zlbtemp\\" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss").Trim().Replace(":", ".");
-                // CreateNew fails if two saves happen within the same second; the empty catch
-                // below then drops the save silently.
-                FileStream FsRead = new FileStream(FileName + "ZW.tmp", FileMode.CreateNew, FileAccess.Write);
-
-                // The body is written as ASCII, matching the ASCII read in GetZhenWen.
-                byte[] Bytes = System.Text.Encoding.ASCII.GetBytes(Context);
-                FsRead.Write(Bytes, 0, Bytes.Length);
-                FsRead.Close();
+                // CreateNew fails if two saves happen within the same second; the catch below
+                // then reports the failed save in Message.
+                using (FileStream FsRead = new FileStream(FileName + "ZW.tmp", FileMode.CreateNew, FileAccess.Write))
+                {
+                    // The body is written as UTF-8, matching the UTF-8 read in GetZhenWen.
+                    byte[] Bytes = System.Text.Encoding.UTF8.GetBytes(Context);
+                    FsRead.Write(Bytes, 0, Bytes.Length);
+                    FsRead.Close();
+                }
 
                 WritePrivateProfileString("info", "BiaoTi", BiaoTi, FileName + ".ini");
                 WritePrivateProfileString("info", "MiJi", MiJi, FileName + ".ini");
 
             }
-            catch
+            catch (System.Exception exp)
             {
-
+                this._Message = "保存出现异常：\n" + exp.ToString();
             }
         }
         /// <summary>
@@ -410,7 +418,7 @@ namespace PRITATO.UserControl.FileOperate
 
                     FsRead.Read(Bytes, 0, (int)fo.Length);
                     FsRead.Close();
-                    ZhenWen = Encoding.ASCII.GetString(Bytes,0,Bytes.Length);
+                    ZhenWen = Encoding.UTF8.GetString(Bytes,0,Bytes.Length);
                     // The level is read from the .ini that shares the body's base name and
                     // replaces the public MiJi field.
                     MiJi=IniReadValue("info", "MiJi", f.fileName.Replace("ZW.tmp","")+".ini");
