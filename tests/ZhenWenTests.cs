@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -71,8 +72,8 @@ namespace PRITATO.UserControl.FileOperate.Tests
             File.SetLastWriteTime(old, DateTime.Now.AddDays(-3));
 
             // 区域设置的日期格式带斜杠，基本名也不能带
-            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
-            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("zh-CN");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("zh-CN");
             string name;
             try
             {
@@ -80,7 +81,7 @@ namespace PRITATO.UserControl.FileOperate.Tests
             }
             finally
             {
-                System.Globalization.CultureInfo.CurrentCulture = culture;
+                CultureInfo.CurrentCulture = culture;
             }
             Assert.False(File.Exists(old));
             Assert.Equal("", ctl.Message);
