@@ -70,8 +70,6 @@ namespace PRITATO.UserControl.FileOperate
             get { return _Content; }
             set
             {
-                if (value == "")
-                    _Content = "";
                 _Content = value;
             }
         }
@@ -254,15 +252,14 @@ namespace PRITATO.UserControl.FileOperate
         public bool OpenScreenLog(string FileAddress)
         {
 
-            string doc_str = FileAddress;
-            if (!System.IO.File.Exists(doc_str))
+            if (!System.IO.File.Exists(FileAddress))
             {
-                this._Message = doc_str + "不存在！";
+                this._Message = FileAddress + "不存在！";
                 return false;
             }
             try
             {
-                FileInfo myFile = new FileInfo(doc_str);
+                FileInfo myFile = new FileInfo(FileAddress);
                 TextReader r1 = myFile.OpenText();
                 nLogLineList = new ArrayList();
                 this._Content = "";
@@ -471,7 +468,7 @@ namespace PRITATO.UserControl.FileOperate
         public static string IniReadValue(string Section, string Key,string path)
         {
             StringBuilder temp = new StringBuilder(255);
-            int i = GetPrivateProfileString(Section, Key, "", temp, 255, path);
+            GetPrivateProfileString(Section, Key, "", temp, 255, path);
             return temp.ToString();
         }
         #endregion

@@ -227,8 +227,7 @@ namespace PRITATO.UserControl.FileOperateCtl
 				MessageBox.Show("请选择要删除的行!");
 				return;
 			}
-			MessageBoxButtons sb = System.Windows.Forms.MessageBoxButtons.YesNo;
-			if(System.Windows.Forms.MessageBox.Show("删除后将不能恢复,确定要删除吗?","确认删除",sb) == DialogResult.No)
+			if(System.Windows.Forms.MessageBox.Show("删除后将不能恢复,确定要删除吗?","确认删除",MessageBoxButtons.YesNo) == DialogResult.No)
 				return;
 			// Both the .ini and the body file are deleted for every selected row; File.Delete does
 			// not fail when a file is already gone.
