@@ -362,7 +362,7 @@ namespace PRITATO.UserControl.FileOperate
             this._Message = "";
             // Temporary bodies live in the zlbtemp folder under the system directory; it is
             // created on first use.
-            DirectoryInfo Di = new DirectoryInfo(Environment.SystemDirectory.ToString() + "\\zlbtemp");
+            DirectoryInfo Di = new DirectoryInfo(Environment.SystemDirectory + "\\zlbtemp");
             if (!Di.Exists)
                 Di.Create();
             // Files last written more than two days ago are removed before each new save.
@@ -372,7 +372,7 @@ namespace PRITATO.UserControl.FileOperate
                 // The base name is the current time as "yyyy-MM-dd HH:mm:ss" with ":" replaced by
                 // "." so it is a legal file name in any culture; the body goes to base + "ZW.tmp"
                 // and the title and level to base + ".ini", and Form1 relies on this pairing.
-                string FileName = System.Environment.SystemDirectory.ToString() + "\\zlbtemp\\" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss").Trim().Replace(":", ".");
+                string FileName = System.Environment.SystemDirectory + "\\zlbtemp\\" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss").Replace(":", ".");
                 // CreateNew fails if two saves happen within the same second; the catch below
                 // then reports the failed save in Message.
                 using (FileStream FsRead = new FileStream(FileName + "ZW.tmp", FileMode.CreateNew, FileAccess.Write))
@@ -437,9 +437,9 @@ namespace PRITATO.UserControl.FileOperate
         /// </summary>
         public void ClearTemp()
         {
-            if (!System.IO.Directory.Exists(System.Environment.SystemDirectory.ToString() + "\\zlbtemp"))
+            if (!System.IO.Directory.Exists(System.Environment.SystemDirectory + "\\zlbtemp"))
                 return;
-            System.IO.DirectoryInfo mydir = new DirectoryInfo(System.Environment.SystemDirectory.ToString() + "\\zlbtemp");
+            System.IO.DirectoryInfo mydir = new DirectoryInfo(System.Environment.SystemDirectory + "\\zlbtemp");
             System.IO.FileInfo[] FileArr = mydir.GetFiles();
             foreach (System.IO.FileInfo item in FileArr)
             {

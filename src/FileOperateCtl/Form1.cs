@@ -170,7 +170,7 @@ namespace PRITATO.UserControl.FileOperateCtl
 			}
 			// The second column holds the base name without extension, so appending "ZW.tmp"
 			// rebuilds the body path written by SaveZhenWen.
-			fileName = System.Environment.SystemDirectory.ToString() + @"\zlbtemp\" + this.listView1.SelectedItems[0].SubItems[1].Text.ToString() + "ZW.tmp";
+			fileName = System.Environment.SystemDirectory + @"\zlbtemp\" + this.listView1.SelectedItems[0].SubItems[1].Text + "ZW.tmp";
 			this.Close();
 		}
 
@@ -188,7 +188,7 @@ namespace PRITATO.UserControl.FileOperateCtl
 		{
 			this.listView1.Items.Clear();
 			//获取系统文件夹+zlbtemp文件夹下所有ini文件中保存的标题
-			System.IO.DirectoryInfo mydir = new DirectoryInfo(System.Environment.SystemDirectory.ToString() + @"\zlbtemp");
+			System.IO.DirectoryInfo mydir = new DirectoryInfo(System.Environment.SystemDirectory + @"\zlbtemp");
 			if (mydir.Exists)
 			{
 				System.IO.FileInfo[] FileArr = mydir.GetFiles();
@@ -207,7 +207,7 @@ namespace PRITATO.UserControl.FileOperateCtl
 							ListViewItem li = new ListViewItem(temp.ToString());
 							// The base name is lower-cased here; file names on Windows are not
 							// case-sensitive, so the rebuilt paths still match.
-							li.SubItems.Add(FileArr[i].Name.ToString().ToLower().Replace(".ini",""));
+							li.SubItems.Add(FileArr[i].Name.ToLower().Replace(".ini",""));
 							// Inserting at the top puts files later in the directory listing
 							// first.
 							this.listView1.Items.Insert(0,li);
@@ -233,9 +233,9 @@ namespace PRITATO.UserControl.FileOperateCtl
 			// not fail when a file is already gone.
 			for(int i = 0;i < this.listView1.SelectedItems.Count;i++)
 			{
-				string FileName = System.Environment.SystemDirectory.ToString() + @"\zlbtemp\" + this.listView1.SelectedItems[i].SubItems[1].Text.ToString();
+				string FileName = System.Environment.SystemDirectory + @"\zlbtemp\" + this.listView1.SelectedItems[i].SubItems[1].Text;
 				File.Delete(FileName + ".ini");
-				File.Delete(FileName + ("ZW.tmp"));
+				File.Delete(FileName + "ZW.tmp");
 			}
 	
 
@@ -247,7 +247,7 @@ namespace PRITATO.UserControl.FileOperateCtl
 		{
 			if (this.listView1.SelectedItems.Count > 0)
 			{
-				fileName = System.Environment.SystemDirectory.ToString() + @"\zlbtemp\" + this.listView1.SelectedItems[0].SubItems[1].Text.ToString() + "ZW.tmp";
+				fileName = System.Environment.SystemDirectory + @"\zlbtemp\" + this.listView1.SelectedItems[0].SubItems[1].Text + "ZW.tmp";
 				this.Close();
 			}
 		}
