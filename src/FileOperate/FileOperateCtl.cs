@@ -375,12 +375,12 @@ namespace PRITATO.UserControl.FileOperate
                 string FileName = System.Environment.SystemDirectory + "\\zlbtemp\\" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss").Replace(":", ".");
                 // CreateNew fails if two saves happen within the same second; the catch below
                 // then reports the failed save in Message.
-                using (FileStream FsRead = new FileStream(FileName + "ZW.tmp", FileMode.CreateNew, FileAccess.Write))
+                using (FileStream FsWrite = new FileStream(FileName + "ZW.tmp", FileMode.CreateNew, FileAccess.Write))
                 {
                     // The body is written as UTF-8, matching the UTF-8 read in GetZhenWen.
                     byte[] Bytes = System.Text.Encoding.UTF8.GetBytes(Context);
-                    FsRead.Write(Bytes, 0, Bytes.Length);
-                    FsRead.Close();
+                    FsWrite.Write(Bytes, 0, Bytes.Length);
+                    FsWrite.Close();
                 }
 
                 WritePrivateProfileString("info", "BiaoTi", BiaoTi, FileName + ".ini");
